@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using BrickGame;
 using UnityEngine;
 using Xunit;
@@ -55,19 +56,22 @@ public class RuleTests : GameTest
     {
         Start();
         Run("press LevelSelect", "press LevelSet 0", "wait 0.1");
-        var types = new[] { BrickType.red, BrickType.yellow, BrickType.blue, BrickType.blue, BrickType.blue, BrickType.green };
+        var bottom = new[] { BrickType.purple, BrickType.yellow, BrickType.blue, BrickType.blue, BrickType.blue, BrickType.green };
+        var top = new[] { BrickType.red, BrickType.red, BrickType.red, BrickType.green, BrickType.green, BrickType.yellow };
         for (int x = 0; x < Host.width; x++)
         {
-            At(x, 0).brickType = types[x];
-            At(x, 9).brickType = x < 2 ? BrickType.red : types[x];
+            At(x, 0).brickType = bottom[x];
+            At(x, 9).brickType = top[x];
         }
+        At(1, 9).mask = true;
         At(1, 0).mask = true;
         At(5, 0).move = false;
         var grid = host.brickGrid;
         Assert.Null(grid.BrickSelscted(new Vector2(5, 0)));
+        Assert.Equal(0, grid.BrickRemove(At(3, 9).gameObject, BrickType.green, 3));
+        Assert.Equal(0, grid.BrickRemove(At(1, 9).gameObject, BrickType.red, 3));
         Assert.Equal(0, grid.BrickRemove(At(0, 9).gameObject, BrickType.red, 3));
-        Assert.Equal(0, grid.BrickRemove(At(1, 0).gameObject, BrickType.yellow, 3));
-        Assert.True(At(0, 9) && At(1, 9) && At(1, 0));
+        Assert.True(At(0, 9) && At(1, 9) && At(2, 9) && At(3, 9) && At(4, 9));
 
         Assert.Equal(3, grid.BrickRemove(At(3, 0).gameObject, BrickType.blue, 3));
         Assert.Null(At(2, 0));
@@ -102,11 +106,20 @@ public class RuleTests : GameTest
         Assert.Equal(message, host.canvasManager.finalResult.text);
     }
 
+    [Fact]
+    public void TheGoldAwardGrowsWithLevelAndRealLevel()
+    {
+        Start(("lockOn2", -1));
+        Run("press LevelSelect", "press LevelSet 2", "wait 0.1");
+        typeof(GameManager).GetField("goal", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(host.gameManager, 500);
+        Assert.Equal(500 * 14 / 100, host.gameManager.AwardGold());
+    }
+
     [Theory]
     [InlineData(0, "11", GameMode.easy)]
     [InlineData(1, "8", GameMode.easy)]
     [InlineData(2, "5", GameMode.easy)]
-    [InlineData(4, "8", GameMode.normal)]
+    [InlineData(3, "11", GameMode.normal)]
     [InlineData(8, "5", GameMode.hard)]
     public void TheLevelSetsSecondsBetweenRowsAndColours(int level, string countdownAfterOneSecond, GameMode mode)
     {
