@@ -36,6 +36,10 @@ public class GameManager : MonoBehaviour
     GameObject target;
 
     GameState gameState = GameState.pause;
+    /// <summary>
+    /// The state that Pause interrupted, restored by Play so a drag or shot under way goes on.
+    /// </summary>
+    GameState pausedState = GameState.standby;
 
     [SerializeField] AudioClip clickAudio;
     [SerializeField] AudioClip bgmAudio;
@@ -375,6 +379,7 @@ public class GameManager : MonoBehaviour
         ClickAudio();
         canvasManager.gameCanvas.enabled = false;
         canvasManager.pauseCanvas.enabled = true;
+        pausedState = gameState;
         gameState = GameState.pause;
     }
 
@@ -422,7 +427,7 @@ public class GameManager : MonoBehaviour
         ClickAudio();
         canvasManager.gameCanvas.enabled = true;
         canvasManager.pauseCanvas.enabled = false;
-        gameState = GameState.standby;
+        gameState = pausedState;
     }
 
     /// <summary>

@@ -55,8 +55,9 @@ public class GameTest
 
     /// <summary>
     /// Level 0 with a red bottom row, and a red top brick in column 2 shot onto it: 7 bricks clear.
+    /// The commands given run between the shot and the wait.
     /// </summary>
-    protected void PlayAndClearSeven()
+    protected void PlayAndClearSeven(params string[] afterShot)
     {
         Run("press LevelSelect", "press LevelSet 0", "wait 0.1");
         for (int x = 0; x < Host.width; x++)
@@ -64,7 +65,9 @@ public class GameTest
             At(x, 0).brickType = BrickType.red;
             At(x, Host.height - 1).brickType = x == 2 ? BrickType.red : BrickType.yellow;
         }
-        Run("click 2 9", "click 2 8", "wait 0.1");
+        Run("click 2 9", "click 2 8");
+        Run(afterShot);
+        Run("wait 0.1");
     }
 }
 
@@ -162,6 +165,31 @@ public class JobTests : GameTest
     }
 
     [Fact]
+    public void AShotStopsAGlideBackStillUnderWay()
+    {
+        Start();
+        Run("press LevelSelect", "press LevelSet 0", "wait 0.1", "click 2 9");
+        var brick = At(2, 9);
+        // A fast machine's frames, so that each glide takes many of them.
+        void Frame(float y, bool click)
+        {
+            Input.mousePosition = new Vector2(2, y);
+            Input.mouseButtonUp = click;
+            Engine.Frame(0.0002f);
+        }
+        // Next to the bottom row there is no landing point: the brick glides back to the top.
+        Frame(1, true);
+        for (int i = 0; i < 1000 && brick.state != BrickState.standby; i++)
+            Frame(1, false);
+        Frame(1, false);
+        Frame(brick.transform.position.y, true);
+        Frame(5, true);
+        for (int i = 0; i < 500; i++)
+            Frame(5, false);
+        Assert.Same(brick, At(2, 1));
+    }
+
+    [Fact]
     public void ATouchClicksAsTheMouseDoes()
     {
         Start();
@@ -196,7 +224,8 @@ public class JobTests : GameTest
         Run("press Play", "wait 1");
         Assert.True(Seen("game"));
         Assert.Equal("0:0:3", host.canvasManager.totalTime.text);
-        PlayAndClearSeven();
+        PlayAndClearSeven("press Pause", "press Play");
+        Assert.Equal("11", host.canvasManager.goal.text);
         Run("press Pause", "press ReStart", "wait 0.1");
         Assert.True(Seen("game"));
         Assert.Equal("0", host.canvasManager.goal.text);

@@ -281,6 +281,8 @@ namespace BrickGame
                 gridPosition = target;
                 flip = true;
             }
+            if (moveAction != null)
+                StopCoroutine(moveAction);
             moveAction = StartCoroutine(SmoothMovement(target));
             return flip;
 
