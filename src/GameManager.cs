@@ -199,7 +199,7 @@ public class GameManager : MonoBehaviour
     /// <summary>
     /// Integer division: realLevel 1 to 3 gives 6 waves, 4 to 6 gives 7, and 15 gives 10.
     /// </summary>
-    int WaveCount(int reallevel)
+    int WaveCount(int realLevel)
     {
         return  6 + (realLevel-1)/3;
     }
@@ -256,7 +256,7 @@ public class GameManager : MonoBehaviour
                 {
                     // Set before the pick so the click sound plays even when nothing is selected.
                     gameAudio = EazySoundManager.GetAudio(clickId);
-                    target = brickGrid.BrickSelscted(Camera.main.ScreenToWorldPoint(playerInput.position));
+                    target = brickGrid.BrickSelected(Camera.main.ScreenToWorldPoint(playerInput.position));
                     if (target)
                     {
                         if (target.CompareTag(TagGroup.brick.ToString()))

@@ -67,7 +67,7 @@ public class RuleTests : GameTest
         At(1, 0).mask = true;
         At(5, 0).move = false;
         var grid = host.brickGrid;
-        Assert.Null(grid.BrickSelscted(new Vector2(5, 0)));
+        Assert.Null(grid.BrickSelected(new Vector2(5, 0)));
         Assert.Equal(0, grid.BrickRemove(At(3, 9).gameObject, BrickType.green, 3));
         Assert.Equal(0, grid.BrickRemove(At(1, 9).gameObject, BrickType.red, 3));
         Assert.Equal(0, grid.BrickRemove(At(0, 9).gameObject, BrickType.red, 3));
@@ -78,7 +78,7 @@ public class RuleTests : GameTest
         Assert.Null(At(4, 0));
         Assert.False(At(1, 0).mask);
         Assert.True(At(5, 0).move);
-        Assert.NotNull(grid.BrickSelscted(new Vector2(5, 0)));
+        Assert.NotNull(grid.BrickSelected(new Vector2(5, 0)));
     }
 
     [Fact]

@@ -282,7 +282,7 @@ namespace BrickGame
         /// Only a movable brick in standby can be picked. Selecting it marks it selected, which
         /// blocks smooth movement until its state changes.
         /// </summary>
-        public GameObject BrickSelscted(Vector2 position)
+        public GameObject BrickSelected(Vector2 position)
         {
             Collider2D target = Physics2D.OverlapPoint(position);
             GameObject gameObject = null;
