@@ -245,8 +245,7 @@ namespace BrickGame
             float remainingDistance = (transform.position - end).magnitude;
             while (remainingDistance > float.Epsilon)
             {
-                Vector2 newPosition;
-                newPosition = Vector3.MoveTowards(rb2D.position, end, moveVelocity * Time.deltaTime);
+                Vector2 newPosition = Vector3.MoveTowards(rb2D.position, end, moveVelocity * Time.deltaTime);
                 rb2D.MovePosition(newPosition);
                 remainingDistance = (transform.position - end).magnitude;
                 yield return null;
@@ -329,12 +328,7 @@ namespace BrickGame
             {
                 foreach (var brick2 in bricksList[i].GetComponent<Brick>().SameBricks(type))
                 {
-                    bool isSameBrick = true;
-                    if (bricksList.Contains(brick2))
-                    {
-                        isSameBrick = false;
-                    }
-                    if (isSameBrick)
+                    if (!bricksList.Contains(brick2))
                         bricksList.Add(brick2);
                 }
             }

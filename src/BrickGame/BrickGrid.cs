@@ -199,12 +199,7 @@ namespace BrickGame
                 foreach (var brick2 in bricksList[i].GetComponent<Brick>().SameBricks(type))
                 {
 
-                    bool isSameBrick = true;
-                    if (bricksList.Contains(brick2))
-                    {
-                        isSameBrick = false;
-                    }
-                    if (isSameBrick)
+                    if (!bricksList.Contains(brick2))
                         bricksList.Add(brick2);
 
                 }

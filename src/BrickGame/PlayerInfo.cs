@@ -46,7 +46,7 @@ namespace BrickGame
             for (int i = 0; i < levelDatas.Length; i++)
             {
                 levelDatas[i] = new LevelData();
-                levelDatas[i].lockOn = (PlayerPrefs.GetInt(GameInfo.lockOn.ToString() + i.ToString()) == -1) ? false : true;
+                levelDatas[i].lockOn = PlayerPrefs.GetInt(GameInfo.lockOn.ToString() + i.ToString()) != -1;
                 if (i != 0)
                     levelDatas[i].unLockCost = 150 + 150 * i;
                 else
